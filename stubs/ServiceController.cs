@@ -49,7 +49,8 @@ namespace System.ServiceProcess
             string path = Path.Combine(Folder(ServiceName), "path");
             if (!File.Exists(path))
                 throw new InvalidOperationException("Service " + ServiceName + " is not installed.");
-            var info = new ProcessStartInfo("mono-service", "-l:\"" + Path.Combine(Folder(ServiceName), "lock") + "\" \"" + File.ReadAllText(path) + "\"") { UseShellExecute = false };
+            // setsid runs the service in a session of its own, apart from the caller's terminal and signals.
+            var info = new ProcessStartInfo("setsid", "mono-service -l:\"" + Path.Combine(Folder(ServiceName), "lock") + "\" \"" + File.ReadAllText(path) + "\"") { UseShellExecute = false };
             Process.Start(info).WaitForExit();
         }
 
