@@ -2,7 +2,6 @@
 // Mono does not implement. An installed service is the folder <temp>/services/<name> with a file
 // "path" holding the exe's path; a started service runs under mono-service, whose process id is in
 // the folder's file "lock". Compiled into the exe only when the build is not on Windows.
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;

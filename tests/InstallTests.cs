@@ -6,13 +6,13 @@ using Xunit;
 namespace DNSLockdown.Tests
 {
     // Runs the built exe as its own process, as a user would, with its own temp folder (where the
-    // stand-ins in stubs/ keep the services) and stubs/ on PATH for sc.exe and mono-service.
+    // stand-ins in stubs/ keep the services) and stubs/ on PATH for sc.exe.
     public class InstallTests : IDisposable
     {
         private readonly string temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         private readonly string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DNSLockdown.exe");
 
-        private string Service(string file)
+        private string Service(string file = "")
         {
             return Path.Combine(temp, "services", "DNSLockdown", file);
         }
@@ -66,7 +66,7 @@ namespace DNSLockdown.Tests
 
             Assert.Equal(0, Run("/us"));
             Assert.False(RunsAfter(service, 10000));
-            Assert.False(Directory.Exists(Path.Combine(temp, "services", "DNSLockdown")));
+            Assert.False(Directory.Exists(Service()));
         }
 
         [Fact]
@@ -81,7 +81,7 @@ namespace DNSLockdown.Tests
 
         public void Dispose()
         {
-            if (Directory.Exists(Path.Combine(temp, "services", "DNSLockdown")))
+            if (Directory.Exists(Service()))
                 Run("/us");
             Directory.Delete(temp, true);
         }
