@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.ServiceProcess;
 using System.Timers;
 using System.Net.NetworkInformation;
@@ -77,9 +78,9 @@ namespace DNSLockdown
                     string IPP = "";
                     try
                     {
-                        // Index 1 is used instead of index 0, so an adapter with fewer than two
-                        // unicast addresses throws here and falls into the catch.
-                        IPP = IPInterFace.UnicastAddresses[1].Address.ToString();
+                        // The first IPv4 address; an adapter without one throws here and falls
+                        // into the catch.
+                        IPP = IPInterFace.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString();
                         IPP = IPP.Substring(0, IPP.IndexOf("."));
                     }
                     catch (Exception ex)
@@ -93,7 +94,7 @@ namespace DNSLockdown
                         // Compares the first five characters, so "10.97" also matches addresses
                         // such as "10.970.x.x" text. Only these two prefixes get the DNS list
                         // enforced.
-                        string xx = Strings.Left(IPInterFace.UnicastAddresses[1].Address.ToString(), 5);
+                        string xx = Strings.Left(IPInterFace.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString(), 5);
                         if ((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(xx, "10.45", false) == 0 | Microsoft.VisualBasic.CompilerServices.Operators.CompareString(xx, "10.97", false) == 0))
                         {
                             // The literal "nothing", in any case, maps to null. SetDNS then
