@@ -143,16 +143,18 @@ namespace DNSLockdown
                                 ManagementBaseObject objnewDNS = objMO.GetMethodParameters("SetDNSServerSearchOrder");
                                 if ((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(DNSServer, null, false) != 0))
                                     objnewDNS["DNSServerSearchOrder"] = DNSServer.Split(',');
-                                // The WMI return code is not checked. Only exceptions count as
-                                // failure.
-                                objMO.InvokeMethod("SetDNSServerSearchOrder", objnewDNS, null);
+                                // WMI returns 0, or 1 when a reboot is needed, on success; any other
+                                // return code counts as a failure, as an exception does.
+                                ManagementBaseObject objResult = objMO.InvokeMethod("SetDNSServerSearchOrder", objnewDNS, null);
+                                if (Conversions.ToUInteger(objResult["ReturnValue"]) > 1)
+                                    throw new Exception("SetDNSServerSearchOrder returned " + Conversions.ToString(objResult["ReturnValue"]));
 
                             }
                             catch (Exception ex)
                             {
-                                // A message box from a service has no interactive desktop, so the
-                                // error is not visible to a user.
-                                Interaction.MsgBox(ex.Message);
+                                // A service has no desktop for a message box, so the error goes to
+                                // the event log.
+                                AddEventLog(ex.Message);
                             }
                         }
                     }
