@@ -159,7 +159,10 @@ namespace DNSLockdown
                         }
                     }
                 }
+                objMO.Dispose();
             }
+            objMOC.Dispose();
+            objMC.Dispose();
         }
         public void AddEventLog(string message)
         {

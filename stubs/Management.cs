@@ -4,6 +4,7 @@
 // it by hand. Compiled into the exe only when the build is not on Windows.
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -11,7 +12,7 @@ using System.Net.Sockets;
 
 namespace System.Management
 {
-    public class ManagementClass
+    public class ManagementClass : Component
     {
         public ManagementClass(string path)
         {
@@ -25,7 +26,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> objects;
 
@@ -38,9 +39,14 @@ namespace System.Management
         {
             return objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+            objects.Clear();
+        }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : Component
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
