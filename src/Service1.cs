@@ -34,14 +34,12 @@ namespace DNSLockdown
                 // Delegates compare equal when they share the same target and method, so removing
                 // this new instance detaches the handler that was attached earlier.
                 System.Timers.ElapsedEventHandler obj = new System.Timers.ElapsedEventHandler(timer1_tick);
-                var temp = _Timer1;
-                if ((temp != null))
+                if (_Timer1 != null)
                 {
                     _Timer1.Elapsed -= obj;
                 }
                 _Timer1 = value;
-                temp = _Timer1;
-                if ((temp != null))
+                if (_Timer1 != null)
                 {
                     _Timer1.Elapsed += obj;
                 }
