@@ -97,7 +97,7 @@ namespace DNSLockdown
                         {
                             // The literal "nothing", in any case, maps to null. SetDNS then
                             // compares against null and does not set the search-order parameter.
-                            SetDNS(Net.Id, Conversions.ToString(Interaction.IIf(Microsoft.VisualBasic.CompilerServices.Operators.CompareString(DNSServer.ToLower(), "nothing", false) == 0, null, DNSServer)));
+                            SetDNS(Net.Id, Microsoft.VisualBasic.CompilerServices.Operators.CompareString(DNSServer.ToLower(), "nothing", false) == 0 ? null : DNSServer);
                         }
                     }
                 }
