@@ -117,25 +117,25 @@ namespace DNSLockdown
                 {
                     if (Microsoft.VisualBasic.CompilerServices.Operators.ConditionalCompareObjectEqual(objMO["SettingID"], ID, false))
                     {
-                        string[] SetDNS = null;
-                        // A null search order, meaning no DNS configured, turns into a null DD. DD
+                        string[] searchOrder = null;
+                        // A null search order, meaning no DNS configured, turns into a null currentDNS. It
                         // then differs from any non-null DNSServer and triggers a restore.
-                        SetDNS = (string[])objMO["DNSServerSearchOrder"];
-                        string DD = "";
-                        if ((SetDNS == null))
-                            DD = null;
+                        searchOrder = (string[])objMO["DNSServerSearchOrder"];
+                        string currentDNS = "";
+                        if ((searchOrder == null))
+                            currentDNS = null;
                         else
                         {
                             // Joining with "," gives the same format as DNSServer, so an unchanged
                             // order compares equal. Only a different order or different servers
                             // triggers a write.
-                            DD = Strings.Join(SetDNS, ",");
+                            currentDNS = Strings.Join(searchOrder, ",");
                         }
-                        if (((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(DD, DNSServer, false) != 0)))
+                        if (((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(currentDNS, DNSServer, false) != 0)))
                         {
                             // The event is written before the attempt is made, so it is logged
                             // even when the WMI call fails.
-                            AddEventLog("DNS change detected (Set to " + DD + ".  Restoring Ixmeza defaults (Should be " + DNSServer + ")...");
+                            AddEventLog("DNS change detected (Set to " + currentDNS + ".  Restoring Ixmeza defaults (Should be " + DNSServer + ")...");
                             try
                             {
                                 ManagementBaseObject objnewDNS = objMO.GetMethodParameters("SetDNSServerSearchOrder");
