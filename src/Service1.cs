@@ -72,28 +72,28 @@ namespace DNSLockdown
             {
                 if (Net.OperationalStatus == OperationalStatus.Up)
                 {
-                    IPInterfaceProperties IPInterFace = Net.GetIPProperties();
-                    string IPP = "";
+                    IPInterfaceProperties ipProperties = Net.GetIPProperties();
+                    string firstOctet = "";
                     try
                     {
                         // The first IPv4 address; an adapter without one throws here and falls
                         // into the catch.
-                        IPP = IPInterFace.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString();
-                        IPP = IPP.Substring(0, IPP.IndexOf("."));
+                        firstOctet = ipProperties.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString();
+                        firstOctet = firstOctet.Substring(0, firstOctet.IndexOf("."));
                     }
                     catch (Exception ex)
                     {
                         // Val of "NOPE" is 0, so the check below skips this adapter.
-                        IPP = "NOPE";
+                        firstOctet = "NOPE";
                     }
                     // Excludes a leading value of 0 or below, 169 (link-local) and 127 (loopback).
-                    if (((((Conversion.Val(IPP) > 0d & Conversion.Val(IPP) != 169d)) & Conversion.Val(IPP) != 127d)))
+                    if (((((Conversion.Val(firstOctet) > 0d & Conversion.Val(firstOctet) != 169d)) & Conversion.Val(firstOctet) != 127d)))
                     {
                         // Compares the first five characters, so "10.97" also matches addresses
                         // such as "10.970.x.x" text. Only these two prefixes get the DNS list
                         // enforced.
-                        string xx = Strings.Left(IPInterFace.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString(), 5);
-                        if ((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(xx, "10.45", false) == 0 | Microsoft.VisualBasic.CompilerServices.Operators.CompareString(xx, "10.97", false) == 0))
+                        string prefix = Strings.Left(ipProperties.UnicastAddresses.First(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork).Address.ToString(), 5);
+                        if ((Microsoft.VisualBasic.CompilerServices.Operators.CompareString(prefix, "10.45", false) == 0 | Microsoft.VisualBasic.CompilerServices.Operators.CompareString(prefix, "10.97", false) == 0))
                         {
                             // The literal "nothing", in any case, maps to null. SetDNS then
                             // compares against null and does not set the search-order parameter.
