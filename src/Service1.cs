@@ -215,7 +215,7 @@ namespace DNSLockdown
         public static void Main()
         {
             bool serviceIsInstalled = false;
-            bool servicesToInstallExists = false;
+            bool serviceIsStarting = false;
             string serviceName = "DNSLockdown";
             ServiceController[] services = ServiceController.GetServices();
             foreach (ServiceController service in services)
@@ -228,15 +228,15 @@ namespace DNSLockdown
                     if (service.Status == ServiceControllerStatus.StartPending)
                     {
                         //If the service exists and the status is StartPending
-                        //the assume the service is being re-installed
-                        servicesToInstallExists = true;
+                        //the service control manager is starting it
+                        serviceIsStarting = true;
                     }
 
                 }//end of if  
 
             }//end of foreach
 
-            if (!servicesToInstallExists)
+            if (!serviceIsStarting)
             {
                 if ((serviceIsInstalled == true))
                 {
@@ -291,7 +291,7 @@ namespace DNSLockdown
                         }
                     }
                 }
-            }//end of if servicesToInstallExists
+            }//end of if serviceIsStarting
             else
             {
                 ServiceBase[] ServicesToRun;
@@ -299,7 +299,7 @@ namespace DNSLockdown
                 ServicesToRun = new ServiceBase[] { new Service1() };
 
                 ServiceBase.Run(ServicesToRun);
-            }//end of if servicesToInstallExists  Else
+            }//end of if serviceIsStarting  Else
 
         }
     }
