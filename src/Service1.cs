@@ -245,7 +245,6 @@ namespace DNSLockdown
                     //call the uninstall routine        
                     if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(Interaction.Command().ToLower(), "/u", false) == 0 | Microsoft.VisualBasic.CompilerServices.Operators.CompareString(Interaction.Command().ToLower(), "/us", false) == 0)
                     {
-                        ServiceController myService = new ServiceController("DNSLockdown");
                         if ((SelfInstaller.UninstallMe()))
                         {
                             if (Microsoft.VisualBasic.CompilerServices.Operators.CompareString(Interaction.Command().ToLower(), "/u", false) == 0)
